@@ -5,15 +5,22 @@ public class BaselineAndExecuteTests
     private const string Header = "type,hsrp,uniName,vrf,zone,linkType,localIntfName,name";
     private const string VpnHeader = "LocalDeviceName,LocalInterFace,NbrDeviceName,NbrInterFace,LinkType";
 
-    [Fact]
-    public void BaselineAddsTheRowsOfNewDevicesForEachType()
+    /// <summary>Prepares the sample network, then runs the key for each type.</summary>
+    private static Workspace PrepareThenRun(string key, string finished)
     {
-        using var workspace = new Workspace();
+        var workspace = new Workspace();
         workspace.Run("0", "ipv4");
         foreach (string type in new[] { "ipv4", "ipv6", "ipsec" })
         {
-            Assert.Contains("BaseLine......", workspace.Run("1", type));
+            Assert.Contains(finished, workspace.Run(key, type));
         }
+        return workspace;
+    }
+
+    [Fact]
+    public void BaselineAddsTheRowsOfNewDevicesForEachType()
+    {
+        using Workspace workspace = PrepareThenRun("1", "End Generate");
 
         Assert.Equal(workspace.Lines("sample/baseline/L3_Topo_Type_BaseLine.csv").Append("LAN,10.0.2.1,10.0.2.0/24,blue&red,Default Zone,Broadcast,Vlan 20,R3"),
             workspace.Lines("results/BaseLine/L3_Topo_Type_BaseLine_New.csv"));
@@ -32,12 +39,7 @@ public class BaselineAndExecuteTests
     [Fact]
     public void ExecuteComparesTheDatabaseWithTheBaselineForEachType()
     {
-        using var workspace = new Workspace();
-        workspace.Run("0", "ipv4");
-        foreach (string type in new[] { "ipv4", "ipv6", "ipsec" })
-        {
-            Assert.Contains("Automation Testing......", workspace.Run("2", type));
-        }
+        using Workspace workspace = PrepareThenRun("2", "End Execute");
 
         Assert.Equal(new[] { Header, "LAN,10.0.2.1,10.0.2.0/24,blue&red,Default Zone,Broadcast,Vlan 20,R3" }, workspace.Lines("results/Execute/L3_Topo_Type_Add.csv"));
         Assert.Equal(new[] { Header, "LAN,,10.0.9.0/24,,Core Zone,Broadcast,Vlan 90,R2" }, workspace.Lines("results/Execute/L3_Topo_Type_Delete.csv"));
