@@ -196,7 +196,7 @@ namespace DraroMex.Tools.L3Topology
             string networkSetting = CommonFileUtility.ReadLog(NetworkSetting);
 
             //Login in Unite
-            string LoginBody = "grant_type=password&username=" + AutoUserName + "&password=" + AutoPassword + "&client_id=ngAuthApp&scope=system";
+            string LoginBody = "grant_type=password&username=" + Uri.EscapeDataString(AutoUserName) + "&password=" + Uri.EscapeDataString(AutoPassword) + "&client_id=ngAuthApp&scope=system";
             string LoginResult = HttpRequest.SendHttpResponseWithForm(APIURL_Base + APIURL_Login, LoginBody, "application/json;charset=UTF-8");
             // The login response is parsed twice. A missing access_token or userId throws here and
             // stops the preparation.
@@ -250,7 +250,7 @@ namespace DraroMex.Tools.L3Topology
             {
                 PrintColorText(TenantName + " is new created Tenant ,Start to register and binding FSC &FS！", ConsoleColor.Green);
                 //add FSC
-                InternalAPIs.AddFSC(FSC_Name, FSC_IP, FSC_UserName, FSC_Password, access_token, Convert.ToInt32(9095), APIURL_Base + APIURL_AddFSC);
+                InternalAPIs.AddFSC(FSC_Name, FSC_IP, FSC_UserName, FSC_Password, access_token, Convert.ToInt32(FSC_Port), APIURL_Base + APIURL_AddFSC);
                 PrintColorText("FSC added successfully！", ConsoleColor.Green);
 
                 //add FS
@@ -279,9 +279,7 @@ namespace DraroMex.Tools.L3Topology
             if (DataPrepareMode == "Discover")
             {
                 string taskId = Guid.NewGuid().ToString();
-                // The network setting text is put inside single quotes without escaping. A quote
-                // in the file would break this body.
-                string importnetworksettingbody = "{'info':'" + networkSetting + "'}";
+                string importnetworksettingbody = new JObject { ["info"] = networkSetting }.ToString();
                 //表格管理中创建Networksetting
                 
                 InternalAPIs.Importnetworksetting(importnetworksettingbody, TenantNameGuid, DomainGUID, access_token, APIURL_Base + APIURL_Importnetworksetting);

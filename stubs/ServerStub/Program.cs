@@ -299,6 +299,9 @@ namespace DraroMex.Stubs
                     }
                     SetTaskStatus(domainDb, body["id"].AsString, defined);
                     break;
+                case "AddFSC":
+                    Collection("NGSystem", "FSC").Add(body);
+                    break;
                 case "FolderRoot":
                     if (!Collection(domainDb, "OSFolders").Any(f => f["name"] == "Desktop"))
                     {

@@ -8,7 +8,10 @@ public class PrepareTests
     [Fact]
     public void PrepareCreatesTenantAndDomainRegistersFsAndBenchmarksTheNetwork()
     {
-        using var workspace = new Workspace();
+        using var workspace = new Workspace(password: "auto&t+e=st%1");
+        workspace.Set("FSC_Port", "9096");
+        string setting = "community='pub\"lic'\\x";
+        File.WriteAllText(Path.Combine(workspace.Dir, "sample/share/NetworkSetting.txt"), setting);
 
         string first = workspace.Run("0", "ipv4");
         Assert.Contains("AutoTenant Doesn't exist，Create Tenant：AutoTenant", first);
@@ -16,9 +19,12 @@ public class PrepareTests
         Assert.Contains("FS Restarted successfully", first);
         Assert.Contains("Execute Discover Success!", first);
         Assert.Contains("Run Benchmark Success!", first);
-        Assert.Contains("FSC=127.0.0.1:9095", workspace.Lines("sample/fs/FSConfig.ini"));
+        Assert.Contains("FSC=127.0.0.1:9096", workspace.Lines("sample/fs/FSConfig.ini"));
         Assert.Contains("FSName=AutoFS", workspace.Lines("sample/fs/FSConfig.ini"));
-        var domain = new MongoClient("mongodb://127.0.0.1:" + workspace.MongoPort).GetDatabase("AutoDomain");
+        var client = new MongoClient("mongodb://127.0.0.1:" + workspace.MongoPort);
+        Assert.Equal(9096, client.GetDatabase("NGSystem").GetCollection<BsonDocument>("FSC").Find(new BsonDocument()).Single()["port"]);
+        var domain = client.GetDatabase("AutoDomain");
+        Assert.Equal(setting, domain.GetCollection<BsonDocument>("NetworkSetting").Find(new BsonDocument()).Single()["info"]);
         Assert.Equal(3, domain.GetCollection<BsonDocument>("Device").Find(new BsonDocument()).ToList().Count);
 
         // Run again: the tenant exists, so its domain is deleted and created again.

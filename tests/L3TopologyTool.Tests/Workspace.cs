@@ -18,17 +18,21 @@ public sealed class Workspace : IDisposable
     public readonly int MongoPort = FreePort();
     private readonly Process server;
 
-    public Workspace(bool startServer = true)
+    public Workspace(bool startServer = true, string password = "autotest123")
     {
         Copy(Path.Combine(Root, "sample"), Path.Combine(Dir, "sample"));
         Copy(Path.Combine(Root, "src", "bin", Configuration, "net10.0"), Path.Combine(Dir, "app"));
         int httpPort = FreePort();
         Set("BaseURL", "http://127.0.0.1:" + httpPort);
         Set("MongoDBConnection", "mongodb://127.0.0.1:" + MongoPort + "/?serverSelectionTimeoutMS=5000");
+        Set("AutoPassword", password);
         if (startServer)
         {
+            // The stand-in reads its account from src/App.config in its working folder.
+            Directory.CreateDirectory(Path.Combine(Dir, "src"));
+            File.Copy(Path.Combine(Dir, "app", "L3TopologyTool.dll.config"), Path.Combine(Dir, "src", "App.config"));
             string stub = Path.Combine(Root, "stubs", "ServerStub", "bin", Configuration, "net10.0", "ServerStub.dll");
-            server = Start(Root, stub, Path.Combine(Dir, "sample", "network.json"), httpPort.ToString(), MongoPort.ToString());
+            server = Start(Dir, stub, Path.Combine(Dir, "sample", "network.json"), httpPort.ToString(), MongoPort.ToString());
             server.StandardOutput.ReadLine();
         }
     }
