@@ -125,13 +125,13 @@ namespace DraroMex.Tools.L3Topology
                     GenerateBaseLine_IPSec();//create baseline
                     break;
                 case "2:ipv4":
-                    ExecuteL2TopoTest_IPV4();//execute test
+                    ExecuteL3TopoTest_IPV4();//execute test
                     break;
                 case "2:ipv6":
-                    ExecuteL2TopoTest_IPV6();//execute test
+                    ExecuteL3TopoTest_IPV6();//execute test
                     break;
                 case "2:ipsec":
-                    ExecuteL2TopoTest_IPSec();//execute test
+                    ExecuteL3TopoTest_IPSec();//execute test
                     break;
                 default:
                     PrintHelp();
@@ -420,7 +420,7 @@ namespace DraroMex.Tools.L3Topology
         /// <summary>
         /// if ‘net use’ command successfully,prepare basic data,otherwise,exit 
         /// </summary>
-        private static void ExecuteL2TopoTest_IPV4()
+        private static void ExecuteL3TopoTest_IPV4()
         {
             Console.WriteLine("Start Execute L3 IPV4 Automation Testing......");
             if (NetUseServer.NetUseCommand(RemoteFilePath, RemoteUser, RemotePassword, "X") != 0)
@@ -435,7 +435,7 @@ namespace DraroMex.Tools.L3Topology
         /// <summary>
         /// if ‘net use’ command successfully,prepare basic data,otherwise,exit 
         /// </summary>
-        private static void ExecuteL2TopoTest_IPV6()
+        private static void ExecuteL3TopoTest_IPV6()
         {
             Console.WriteLine("Start Execute L3 IPV6 Automation Testing......");
             if (NetUseServer.NetUseCommand(RemoteFilePath, RemoteUser, RemotePassword, "X") != 0)
@@ -450,7 +450,7 @@ namespace DraroMex.Tools.L3Topology
         /// <summary>
         /// if ‘net use’ command successfully,prepare basic data,otherwise,exit 
         /// </summary>
-        private static void ExecuteL2TopoTest_IPSec()
+        private static void ExecuteL3TopoTest_IPSec()
         {
             Console.WriteLine("Start Execute L3 IPSec Automation Testing......");
             if (NetUseServer.NetUseCommand(RemoteFilePath, RemoteUser, RemotePassword, "X") != 0)
