@@ -271,7 +271,7 @@ namespace DraroMex.Tools.L3Topology
             #region Prepare Baseline and Data(Discover or import map)
             // The domain GUID is read after the create calls, so it must already be in the
             // database by this point.
-            string DomainGUID = MongodbBase.DB_GetDomainGuidByDomainName(TenantName, DomainName, "NGSystem", "Tenant");
+            string DomainGUID = MongodbBase.DB_GetDomainGuidByDomainName(TenantName, DomainName, NGSystem, TenantCollection);
             //dont't scan clear data
             InternalAPIs.DoNotScan_Clear(access_token, TenantNameGuid, DomainGUID);
 
@@ -325,13 +325,12 @@ namespace DraroMex.Tools.L3Topology
                 string folderId = MongodbBase.DB_GetOneNodeDataByFilter("name", "Desktop", "_id", DomainName, "OSFolders");//get root folder
 
                 string importUrl = APIURL_Base + APIURL_ImportMap + folderId + "/true";
-                string filepath = ImportMapPath;
                 string mapName = Path.GetFileNameWithoutExtension(ImportMapPath);
 
                 string parameterName = "file";
                 string contentType = "application/octet-stream";
 
-                InternalAPIs.ImportFileByUploadFile(importUrl, filepath, parameterName, contentType, TenantNameGuid, DomainGUID, access_token);//import map
+                InternalAPIs.ImportFileByUploadFile(importUrl, ImportMapPath, parameterName, contentType, TenantNameGuid, DomainGUID, access_token);//import map
 
                 // A successful import is confirmed by a Map whose title equals the file name
                 // without its extension.
